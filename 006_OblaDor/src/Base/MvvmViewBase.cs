@@ -1,0 +1,17 @@
+namespace OblaDor.Base
+{
+    using System;
+
+    public class MvvmViewBase<TViewModel> : MvvmViewBase where TViewModel : class
+    {
+        /// <summary>
+        /// Set by derived views or callers; null until assigned.
+        /// </summary>
+        protected virtual TViewModel ViewModel { get; set; }
+
+        protected internal override Type GetViewModelType()
+        {
+            return typeof(TViewModel);
+        }
+    }
+}
