@@ -5,7 +5,7 @@ namespace OblaDor
     using System.Collections.Specialized;
     using System.Linq;
 
-    using Microsoft.Practices.Unity;
+    using Unity;
 
     using OblaDor.Helpers;
 

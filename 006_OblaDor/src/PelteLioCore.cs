@@ -7,7 +7,7 @@ namespace OblaDor
     using System.Reflection;
     using System.Windows;
 
-    using Microsoft.Practices.Unity;
+    using Unity;
 
     using NLog;
 
@@ -202,7 +202,7 @@ namespace OblaDor
         /// </summary>
         public static void ReinitializeRegisteredSingletons(UnityContainer i_UnityContainer, bool i_ClearProtected = false)
         {
-            foreach (ContainerRegistration registration in i_UnityContainer.Registrations)
+            foreach (IContainerRegistration registration in i_UnityContainer.Registrations)
             {
                 RemoveRegistration(registration, i_ClearProtected);
             }
@@ -211,11 +211,11 @@ namespace OblaDor
         public static void RemoveRegistration(UnityContainer i_UnityContainer, bool i_ClearProtected, Type i_Registration)
         {
             // With no matching registration the result is null, and the call then does nothing.
-            ContainerRegistration regToRemove = i_UnityContainer.Registrations.FirstOrDefault(x => x.RegisteredType == i_Registration);
+            IContainerRegistration regToRemove = i_UnityContainer.Registrations.FirstOrDefault(x => x.RegisteredType == i_Registration);
             RemoveRegistration(regToRemove, i_ClearProtected);
         }
 
-        private static void RemoveRegistration(ContainerRegistration i_Registration, bool i_ClearProtected)
+        private static void RemoveRegistration(IContainerRegistration i_Registration, bool i_ClearProtected)
         {
             if (i_Registration != null)
             {

@@ -2,7 +2,8 @@ namespace OblaDor
 {
     using System;
 
-    using Microsoft.Practices.Unity;
+    using Unity;
+    using Unity.Lifetime;
 
     using NLog;
 
@@ -95,7 +96,7 @@ namespace OblaDor
                         // The registration is added only once, because registering again would
                         // replace the lifetime manager and its stored instance.
                         if (
-                            !IoC.UnityContainer.IsRegistered(
+                            !((IUnityContainer)IoC.UnityContainer).IsRegistered(
                                 i_ViewModelType, i_SharedInstanceViewModelName))
                         {
                             IoC.UnityContainer.RegisterType(
@@ -103,7 +104,7 @@ namespace OblaDor
                                 new ContainerControlledLifetimeManager());
                         }
 
-                        viewModel = IoC.UnityContainer.Resolve(i_ViewModelType, i_SharedInstanceViewModelName);
+                        viewModel = ((IUnityContainer)IoC.UnityContainer).Resolve(i_ViewModelType, i_SharedInstanceViewModelName);
                         Logger.Trace("Attached Named({0}) ViewModel({1})", i_SharedInstanceViewModelName, viewModel);
                     }
                     else

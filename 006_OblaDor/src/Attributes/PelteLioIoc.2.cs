@@ -1,6 +1,6 @@
 namespace OblaDor.Attributes
 {
-    using Microsoft.Practices.Unity;
+    using Unity;
 
     /// <summary>
     /// Ignored types are never registered. Protected types keep their instance when singletons are

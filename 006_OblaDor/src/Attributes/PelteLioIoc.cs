@@ -1,4 +1,4 @@
-using Microsoft.Practices.Unity;
+using Unity.Lifetime;
 using System;
 
 namespace OblaDor.Attributes
@@ -38,9 +38,9 @@ namespace OblaDor.Attributes
         /// Transient creates a new instance for each resolve, and Singleton keeps one instance held
         /// by the container. Any other Lifetime value returns null.
         /// </summary>
-        public LifetimeManager GetLifetimeManager()
+        public ITypeLifetimeManager GetLifetimeManager()
         {
-            LifetimeManager lifetimeManager = null;
+            ITypeLifetimeManager lifetimeManager = null;
             switch (Lifetime)
             {
                 case PelteLioIocLifetime.Transient:

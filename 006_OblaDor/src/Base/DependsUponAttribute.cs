@@ -165,8 +165,7 @@ namespace  OblaDor.Base
 						{
 						bindDependency(dependency);
 						}
-					}),
-					forceInvoke: false);
+					}));
 
 				VerifyDependancies(type);
 
@@ -280,6 +279,24 @@ namespace  OblaDor.Base
                 throw new ArgumentException("DependsUpon Property Does Not Exist: " + i_propertyName);
                 }
             }
+
+		/// <summary>
+		/// Passes a change of i_name on to the simple dependents of the instance's type: dependent
+		/// properties are raised, dependent methods run and dependent commands are refreshed.
+		/// </summary>
+		public static void RaisePropertyChanged<T>(T instance, string i_name) where T : class, ISupportDependsUpon
+			{
+			var type = instance.GetType();
+			IDictionary<string, List<string>> properties;
+
+			if (_propertyMap.TryGetValue(type, out properties) && properties.ContainsKey(i_name))
+				{
+				properties[i_name].Each(instance.RaisePropertyChanged);
+				}
+
+			ExecuteDependentMethods(instance, i_name);
+			FireChangesOnDependentCommands(type, i_name, instance.RaiseCanExecuteChangedEvent);
+			}
 
 		private static void ExecuteDependentMethods<T>(T instance, string name)
 			{

@@ -2,7 +2,7 @@ namespace OblaDor.Base
 {
     using System;
 
-    public class MvvmViewBase<TViewModel> : MvvmViewBase where TViewModel : class
+    public class MvvmViewBase<TViewModel> : MvvmWindowViewBase where TViewModel : class
     {
         /// <summary>
         /// Set by derived views or callers; null until assigned.

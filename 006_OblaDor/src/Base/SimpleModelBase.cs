@@ -4,7 +4,6 @@ using System.ComponentModel;
 using System.Linq.Expressions;
 using System.Runtime.Serialization;
 using System.Windows;
-using OblaDor.Extensions;
 using OblaDor.Helpers;
 using OblaDor.Interfaces;
 using OblaDor.Mediator;
@@ -182,8 +181,14 @@ namespace OblaDor.Base
 
         #region INotifyCommandCanExecute implementation
 
+        /// <summary>
+        /// Refreshes the command property that the can-execute method is named after, so
+        /// "CanExecute_Save" (or "Save") raises CanExecuteChanged on the command Save.
+        /// </summary>
         public void RaiseCanExecuteChangedEvent(string i_canExecuteName)
         {
+            var command = GetType().GetProperty(i_canExecuteName.Replace(DependsUponAttribute.CAN_EXECUTE_PREFIX, ""))?.GetValue(this);
+            command?.GetType().GetMethod("RaiseCanExecuteChanged")?.Invoke(command, null);
         }
 
         #endregion

@@ -1,0 +1,66 @@
+using System;
+using System.Windows.Input;
+
+namespace OblaDor.Commands
+{
+	/// <summary>
+	/// The command parameter is passed, cast to T, to both CanExecute and Execute.
+	/// </summary>
+	public class RelayCommand<T> : ICommand
+	{
+		#region Variables
+
+		private readonly Action<T> _execute;
+		private readonly Func<T, bool> _canExecute;
+
+		#endregion
+
+		#region c'Tor d'Tor
+
+		public RelayCommand(Action<T> execute)
+			: this(execute, null)
+		{
+		}
+
+		public RelayCommand(Action<T> execute, Func<T, bool> canExecute)
+		{
+			if (execute == null)
+			{
+				throw new ArgumentNullException("execute");
+			}
+
+			_execute = execute;
+			_canExecute = canExecute;
+		}
+
+		#endregion
+
+		#region Public methods
+
+		#region ICommand Implementation
+
+		public event EventHandler CanExecuteChanged = (param0, param1) => { };
+
+		public void RaiseCanExecuteChanged()
+		{
+			CanExecuteChanged(this, EventArgs.Empty);
+		}
+
+		public bool CanExecute(object parameter)
+		{
+			return _canExecute == null || _canExecute((T)parameter);
+		}
+
+		public void Execute(object parameter)
+		{
+			if (CanExecute(parameter))
+			{
+				_execute((T)parameter);
+			}
+		}
+
+		#endregion
+
+		#endregion
+	}
+}
