@@ -57,7 +57,7 @@ namespace WpfWebUpdaterMVVM.Utility
 				r = PathUnixToPc(i_Path2);
 				delimiter = @"\\";
 			}
-			l = l.TrimStart("/\\".ToCharArray());
+			l = l.TrimEnd("/\\".ToCharArray());
 			r = r.TrimStart("/\\".ToCharArray());
 			return string.Format("{0}{2}{1}", l, r, delimiter);
 		}

@@ -49,7 +49,7 @@ namespace HexagonUpdaterExtensions
                 {
                     StartInfo =
                         {
-                            FileName = "\"" + i_UpdaterFullFilename + "\"",
+                            FileName = i_UpdaterFullFilename,
                             Arguments = "\"" + i_SettingsFilename + "\""
                         }
                 };
