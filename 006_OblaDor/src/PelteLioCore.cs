@@ -8,6 +8,7 @@ namespace OblaDor
     using System.Windows;
 
     using Unity;
+    using Unity.Lifetime;
 
     using NLog;
 
@@ -202,9 +203,9 @@ namespace OblaDor
         /// </summary>
         public static void ReinitializeRegisteredSingletons(UnityContainer i_UnityContainer, bool i_ClearProtected = false)
         {
-            foreach (IContainerRegistration registration in i_UnityContainer.Registrations)
+            foreach (IContainerRegistration registration in i_UnityContainer.Registrations.ToList())
             {
-                RemoveRegistration(registration, i_ClearProtected);
+                RemoveRegistration(i_UnityContainer, registration, i_ClearProtected);
             }
         }
 
@@ -212,10 +213,10 @@ namespace OblaDor
         {
             // With no matching registration the result is null, and the call then does nothing.
             IContainerRegistration regToRemove = i_UnityContainer.Registrations.FirstOrDefault(x => x.RegisteredType == i_Registration);
-            RemoveRegistration(regToRemove, i_ClearProtected);
+            RemoveRegistration(i_UnityContainer, regToRemove, i_ClearProtected);
         }
 
-        private static void RemoveRegistration(IContainerRegistration i_Registration, bool i_ClearProtected)
+        private static void RemoveRegistration(UnityContainer i_UnityContainer, IContainerRegistration i_Registration, bool i_ClearProtected)
         {
             if (i_Registration != null)
             {
@@ -241,9 +242,10 @@ namespace OblaDor
                         return;
                     }
 
-                    // Only the stored value is removed, so the next Resolve builds a fresh
-                    // instance under the same registration.
-                    i_Registration.LifetimeManager.RemoveValue();
+                    // A Unity lifetime manager takes its value only once, so the registration is
+                    // made again with a fresh manager of the same kind; the next Resolve builds a
+                    // fresh instance.
+                    ((IUnityContainer)i_UnityContainer).RegisterType(i_Registration.RegisteredType, i_Registration.MappedToType, i_Registration.Name, (ITypeLifetimeManager)i_Registration.LifetimeManager.CreateLifetimePolicy());
                     Logger.Trace(
                         "PelteLioIoc Removed Value: {0} - {1} => {2}",
                         i_Registration.Name, i_Registration.RegisteredType, i_Registration.MappedToType);
