@@ -35,6 +35,11 @@ namespace Tests
             typeof(IGreeter), typeof(Greeter), typeof(IDispatcherHelper), typeof(DispatcherHelper)
         };
 
+        public OblaDorIocTests()
+        {
+            var _ = UiThread.Dispatcher;
+        }
+
         public void Dispose()
         {
             IoC.Reset();

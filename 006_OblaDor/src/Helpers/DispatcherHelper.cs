@@ -2,10 +2,9 @@ namespace OblaDor.Helpers
 {
     using System;
     using System.Runtime.CompilerServices;
+    using System.Threading;
     using System.Threading.Tasks;
     using System.Windows.Threading;
-
-    using OblaDor.Models;
 
     /// <summary>
     /// Runs delegates on the dispatcher of the thread that called Initialize (the UI thread). Every
@@ -60,7 +59,9 @@ namespace OblaDor.Helpers
             }
             else
             {
-                dispatcher.InvokeIfRequired(() => { }, i_priority);
+                var reached = new ManualResetEventSlim();
+                dispatcher.BeginInvoke(i_priority, new Action(reached.Set));
+                reached.Wait();
             }
         }
 
@@ -96,7 +97,14 @@ namespace OblaDor.Helpers
             Action i_action, [CallerMemberName] string caller = null, [CallerLineNumber] int line = 0,
             [CallerFilePath] string filePath = null)
         {
-            UIDispatcher.InvokeIfRequired(i_action, DispatcherPriority.Normal);
+            if (UIDispatcher.CheckAccess())
+            {
+                i_action();
+            }
+            else
+            {
+                BeginInvoke(i_action).GetAwaiter().GetResult();
+            }
         }
 
         public void Wait(DispatcherPriority i_priority = DispatcherPriority.ApplicationIdle)
