@@ -14,8 +14,18 @@ namespace Examples
             {
                 case "icon":
                     return IconExample.Run();
+                case "settings":
+                    return SettingsExample.Run();
+                case "spawn":
+                    return UpdaterExamples.Spawn(args[1], args[2]);
+                case "update":
+                    return UpdaterExamples.Update(args[1], args[2]);
+                case "devices":
+                    return DevicesExample.Run();
+                case "mvvm":
+                    return MvvmExample.Run();
                 default:
-                    Console.WriteLine("usage: mono Examples.exe icon");
+                    Console.WriteLine("usage: mono Examples.exe icon|settings|spawn|update|devices|mvvm [...]");
                     return 1;
             }
         }

@@ -1,5 +1,6 @@
 // Stand-in for the updater program that HexagonUpdaterExtensions.SpawnUpdater starts: it records
-// the settings file it was handed, with that file's text, in HexagonUpdater.record beside itself,
+// the settings file it was handed, with that file's text, in HexagonUpdater.record in its base folder
+// (the working folder when it runs as the native bundle made off Windows),
 // then stays running for a few seconds as an updater would.
 using System;
 using System.IO;
