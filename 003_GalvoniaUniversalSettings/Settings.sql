@@ -1,0 +1,6 @@
+-- The table that SqlSettingsProvider and SqlWithCacheSettingsProvider read and write.
+CREATE TABLE Settings (
+    settingKey NVARCHAR(255) NOT NULL,
+    settingValue NVARCHAR(MAX) NULL,
+    userIdentifier NVARCHAR(255) NULL
+);
