@@ -16,6 +16,8 @@ namespace Examples
                     return IconExample.Run();
                 case "settings":
                     return SettingsExample.Run();
+                case "sql":
+                    return SqlSettingsExample.Run(args[1]);
                 case "spawn":
                     return UpdaterExamples.Spawn(args[1], args[2]);
                 case "update":
@@ -25,7 +27,7 @@ namespace Examples
                 case "mvvm":
                     return MvvmExample.Run();
                 default:
-                    Console.WriteLine("usage: mono Examples.exe icon|settings|spawn|update|devices|mvvm [...]");
+                    Console.WriteLine("usage: mono Examples.exe icon|settings|sql|spawn|update|devices|mvvm [...]");
                     return 1;
             }
         }

@@ -119,12 +119,18 @@ namespace Tests
                     Thread.Sleep(100);
                 using (var other = new FileStream(b, FileMode.Open, FileAccess.Read))
                 {
-                    var serial = new GenericDeviceRS232(a, 9600, Parity.None, 8, StopBits.One, Handshake.None);
+                    var serial = new GenericDeviceRS232(a, 19200, Parity.Even, 7, StopBits.Two, Handshake.None);
                     serial.Outputs.Add(new GenericOutput("green", "GREEN", "G1"));
                     _devices.DeviceList.Add(serial);
 
                     Assert.True(_devices.OutputToDevice("GREEN"));
                     Assert.Equal("G1", ReadLine(other));
+                    var stty = Process.Start(new ProcessStartInfo("stty", "-F " + a + " -a") { UseShellExecute = false, RedirectStandardOutput = true });
+                    var settings = stty.StandardOutput.ReadToEnd();
+                    Assert.Contains("speed 19200 baud", settings);
+                    var flags = settings.Split(new[] { ' ', '\n', ';' }, StringSplitOptions.RemoveEmptyEntries);
+                    // A pseudo-terminal always keeps 8 data bits without parity, so speed and stop bits are what it shows.
+                    Assert.Contains("cstopb", flags);
                 }
             }
             finally
