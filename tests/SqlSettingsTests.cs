@@ -63,7 +63,6 @@ namespace Tests
         {
             var cached = new SqlWithCacheSettingsProvider(Repository("cara"));
             cached.Load();
-            cached.Save();
             cached.Set("volume", 7);
             cached.Set("muted", true);
             Assert.Equal(7, cached.Get("volume", 0));
@@ -73,6 +72,10 @@ namespace Tests
             fresh.Load();
             Assert.Equal(7, fresh.Get("volume", 0));
             Assert.True(fresh.Get("muted", false));
+            fresh.Save();
+            var again = new SqlWithCacheSettingsProvider(Repository("cara"));
+            again.Load();
+            Assert.Equal("7", again.Get<string>("volume"));
             var other = new SqlWithCacheSettingsProvider(Repository("dan"));
             other.Load();
             Assert.Equal(-1, other.Get("volume", -1));
