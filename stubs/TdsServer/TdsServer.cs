@@ -2,8 +2,9 @@
 // 127.0.0.1 that hands the SQL it receives, with its parameters, to SQLite (Mono.Data.Sqlite).
 // It speaks only what those providers send through System.Data.SqlClient: PRELOGIN (encryption not
 // supported), LOGIN7, SQL batches, RPC sp_executesql with NVARCHAR/INT/NULL parameters, and the
-// bulk load of SqlBulkCopy (its metadata query, "insert bulk", the BULK LOAD packet). Failures go
-// back as ERROR tokens. Run: mono TdsServer.exe <port> <sqlite file>
+// bulk load of SqlBulkCopy (its metadata query, "insert bulk", the BULK LOAD packet); it
+// acknowledges ATTENTION (cancel). Failures go back as ERROR tokens.
+// Run: mono TdsServer.exe <port> <sqlite file>
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -88,6 +89,7 @@ namespace TdsServer
                             case 0x01: Batch(w, db, Encoding.Unicode.GetString(message, HeadersLength(message), message.Length - HeadersLength(message))); break;
                             case 0x03: Rpc(w, db, message); break;
                             case 0x07: BulkLoad(w, db, message); break;
+                            case 0x06: Done(w, 0xFD, 0x20, 0); break;
                             default: Done(w, 0xFD, 0, 0); break;
                         }
                     }
@@ -97,7 +99,7 @@ namespace TdsServer
                         Error(w, e.Message);
                         Done(w, 0xFD, 0x02, 0);
                     }
-                    WriteMessage(stream, type == 0x12 ? (byte)0x04 : (byte)0x04, reply.ToArray());
+                    WriteMessage(stream, 0x04, reply.ToArray());
                 }
             }
         }
