@@ -34,6 +34,7 @@ namespace Tests
                 catch { return; }
                 var identity = context.User?.Identity as HttpListenerBasicIdentity;
                 string body;
+                context.Response.KeepAlive = false;
                 if (identity == null || identity.Name != Username || identity.Password != Password)
                     context.Response.StatusCode = 401;
                 else if (Files.TryGetValue(context.Request.Url.AbsolutePath, out body))

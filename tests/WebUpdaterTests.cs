@@ -12,13 +12,15 @@ using Xunit;
 
 namespace Tests
 {
-    public class WebUpdaterTests : IDisposable
+    public class WebUpdaterTests : IDisposable, IClassFixture<UpdateServer>
     {
-        private readonly UpdateServer _server = new UpdateServer();
+        private readonly UpdateServer _server;
         private readonly string _folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
 
-        public WebUpdaterTests()
+        public WebUpdaterTests(UpdateServer i_Server)
         {
+            _server = i_Server;
+            _server.Files.Clear();
             Publish("10", "1.0.20.0", "1.0.30.0");
             _server.Files["/app/info-1.0.20.0.xml"] = Info("1.0.20.0", "app-1.0.20.0.zip");
             _server.Files["/app/info-1.0.30.0.xml"] = Info("1.0.30.0", "app-1.0.30.0.zip");
@@ -29,7 +31,6 @@ namespace Tests
 
         public void Dispose()
         {
-            _server.Dispose();
             if (Directory.Exists(_folder))
                 Directory.Delete(_folder, true);
         }
