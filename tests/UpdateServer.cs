@@ -32,21 +32,29 @@ namespace Tests
                 HttpListenerContext context;
                 try { context = _listener.GetContext(); }
                 catch { return; }
-                var identity = context.User?.Identity as HttpListenerBasicIdentity;
-                string body;
-                context.Response.KeepAlive = false;
-                if (identity == null || identity.Name != Username || identity.Password != Password)
-                    context.Response.StatusCode = 401;
-                else if (Files.TryGetValue(context.Request.Url.AbsolutePath, out body))
+                try
                 {
-                    var bytes = Encoding.UTF8.GetBytes(body);
-                    context.Response.Headers["Last-Modified"] = new DateTime(2026, 5, 6, 7, 8, 9, DateTimeKind.Utc).ToString("R");
-                    context.Response.ContentLength64 = bytes.Length;
-                    context.Response.OutputStream.Write(bytes, 0, bytes.Length);
+                    var identity = context.User?.Identity as HttpListenerBasicIdentity;
+                    string body;
+                    context.Response.KeepAlive = false;
+                    if (identity == null || identity.Name != Username || identity.Password != Password)
+                        context.Response.StatusCode = 401;
+                    else if (Files.TryGetValue(context.Request.Url.AbsolutePath, out body))
+                    {
+                        var bytes = Encoding.UTF8.GetBytes(body);
+                        context.Response.Headers["Last-Modified"] = new DateTime(2026, 5, 6, 7, 8, 9, DateTimeKind.Utc).ToString("R");
+                        context.Response.ContentLength64 = bytes.Length;
+                        context.Response.OutputStream.Write(bytes, 0, bytes.Length);
+                    }
+                    else
+                        context.Response.StatusCode = 404;
+                    context.Response.Close();
                 }
-                else
-                    context.Response.StatusCode = 404;
-                context.Response.Close();
+                catch (Exception)
+                {
+                    // A client that hangs up early (size look-ups read only the headers) must not
+                    // stop the server.
+                }
             }
         }
 
