@@ -152,6 +152,7 @@ namespace Tests
             {
                 var sound = new GenericDeviceSound();
                 sound.Outputs.Add(new GenericOutput("ding", "DING", @"C:\elsewhere\ding.wav"));
+                sound.Outputs.Add(new GenericOutput("gone", "MISSING", @"C:\elsewhere\nothere.wav"));
                 _devices.DeviceList.Add(sound);
                 var nextStart = typeof(GenericDeviceSound).GetMethod("GetOutputStartTime", BindingFlags.Instance | BindingFlags.NonPublic);
 
@@ -162,6 +163,15 @@ namespace Tests
                     Thread.Sleep(50);
                 var free = (DateTime)nextStart.Invoke(sound, null) - queued;
                 Assert.InRange(free.TotalSeconds, 2.9, 4.5);
+
+                // A missing file plays nothing; the device goes on with the next tag.
+                var firstFree = (DateTime)nextStart.Invoke(sound, null);
+                Assert.True(_devices.OutputToDevice("MISSING"));
+                Assert.True(_devices.OutputToDevice("DING"));
+                deadline = DateTime.Now.AddSeconds(15);
+                while ((DateTime)nextStart.Invoke(sound, null) <= firstFree && DateTime.Now < deadline)
+                    Thread.Sleep(50);
+                Assert.True((DateTime)nextStart.Invoke(sound, null) > firstFree);
             }
             finally
             {

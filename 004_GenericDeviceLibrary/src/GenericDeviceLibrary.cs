@@ -99,11 +99,12 @@ namespace GenericDeviceLibrary
                         OutputList.RemoveAt(0);
                         if (bOK)
                         {
-                            // Sleeps until the device reports it is free again. The base class
-                            // returns DateTime.Now, so this is about zero; a sound device returns
-                            // the clip end plus a buffer, so a 3 s clip sleeps about 4 s before
-                            // the next item.
-                            sleep = TimeSpan.FromTicks(GetOutputStartTime().Ticks - DateTime.Now.Ticks);
+                            // Sleeps until the device reports it is free again, never less than
+                            // zero (a sound whose file is missing leaves that time in the past).
+                            // The base class returns DateTime.Now, so this is about zero; a sound
+                            // device returns the clip end plus a buffer, so a 3 s clip sleeps
+                            // about 4 s before the next item.
+                            sleep = TimeSpan.FromTicks(Math.Max(0, GetOutputStartTime().Ticks - DateTime.Now.Ticks));
                             // Moves the idle deadline forward to the device's free time, so the 5
                             // s idle window counts from the end of playback rather than from when
                             // it started.
