@@ -150,6 +150,8 @@ namespace Tests
             var command = new RelayCommand<int>(ran.Add, i => i > 0);
             command.Execute(0);
             command.Execute(3);
+            Assert.False(command.CanExecute(null));
+            command.Execute(null);
             Assert.Equal(new[] { 3 }, ran);
             Assert.Throws<ArgumentNullException>(() => new RelayCommand<int>(null));
             var plain = new RelayCommand(() => ran.Add(9));

@@ -1,4 +1,7 @@
 using System.ComponentModel;
+using System.IO;
+using System.Runtime.CompilerServices;
+using System.Windows;
 
 namespace OblaDor.Base
 {
@@ -8,11 +11,29 @@ namespace OblaDor.Base
     public abstract class MvvmViewModelBase : SimpleModelBase
     {
         /// <summary>
-        /// True while a designer hosts the code; the factory then builds no runtime view models.
+        /// True while the WPF designer hosts the code; the factory then builds no runtime view
+        /// models. Where PresentationFramework cannot be loaded (Mono), the Windows Forms
+        /// designer's LicenseManager flag is read instead.
         /// </summary>
         public static bool IsInDesignModeStatic
         {
-            get { return LicenseManager.UsageMode == LicenseUsageMode.Designtime; }
+            get
+            {
+                try
+                {
+                    return IsInWpfDesigner();
+                }
+                catch (FileNotFoundException)
+                {
+                    return LicenseManager.UsageMode == LicenseUsageMode.Designtime;
+                }
+            }
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static bool IsInWpfDesigner()
+        {
+            return (bool)DesignerProperties.IsInDesignModeProperty.GetMetadata(typeof(DependencyObject)).DefaultValue;
         }
     }
 }

@@ -4,7 +4,8 @@ using System.Windows.Input;
 namespace OblaDor.Commands
 {
 	/// <summary>
-	/// The command parameter is passed, cast to T, to both CanExecute and Execute.
+	/// The command parameter is passed, cast to T, to both CanExecute and Execute; a null
+	/// parameter (WPF asks CanExecute before CommandParameter is bound) is passed as default(T).
 	/// </summary>
 	public class RelayCommand<T> : ICommand
 	{
@@ -48,14 +49,14 @@ namespace OblaDor.Commands
 
 		public bool CanExecute(object parameter)
 		{
-			return _canExecute == null || _canExecute((T)parameter);
+			return _canExecute == null || _canExecute(parameter == null ? default(T) : (T)parameter);
 		}
 
 		public void Execute(object parameter)
 		{
 			if (CanExecute(parameter))
 			{
-				_execute((T)parameter);
+				_execute(parameter == null ? default(T) : (T)parameter);
 			}
 		}
 

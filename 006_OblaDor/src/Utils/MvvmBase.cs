@@ -36,8 +36,9 @@ namespace OblaDor.Utils
         }
 
         /// <summary>
-        /// A State change is sent as OnVisualStateChange with the view; on Loaded a lazy view
-        /// model is built, and an IViewStatusAware view model gets Load or UnLoad.
+        /// A State change is sent as OnVisualStateChange with the view (only the last one is held
+        /// for late registrants); on Loaded a lazy view model is built, and an IViewStatusAware
+        /// view model gets Load or UnLoad.
         /// </summary>
         public static void ResolvePropertyChanged(DependencyPropertyChangedEventArgs i_E, MvvmWindowViewBase i_View)
         {
@@ -46,7 +47,7 @@ namespace OblaDor.Utils
                 return;
             }
 
-            Mediator.Mediator.Instance.NotifyColleagues(BaseMediatorMessages.OnVisualStateChange, i_View);
+            Mediator.Mediator.Instance.NotifyColleagues(BaseMediatorMessages.OnVisualStateChange, i_View, i_onlyLast: true);
 
             if ((States)i_E.NewValue == States.Loaded)
             {
