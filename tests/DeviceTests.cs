@@ -104,6 +104,17 @@ namespace Tests
 
             Thread.Sleep(1500);
             Assert.False(listener.Pending());
+
+            // Once the connection is dropped, a later output opens a new one.
+            client.Close();
+            string line = null;
+            for (var i = 0; i < 5 && line == null; i++)
+            {
+                Assert.True(_devices.OutputToDevice("STOP"));
+                if (listener.Server.Poll(3000000, SelectMode.SelectRead))
+                    line = ReadLine(listener.AcceptTcpClient().GetStream());
+            }
+            Assert.Equal("out:STOP", line);
             listener.Stop();
         }
 

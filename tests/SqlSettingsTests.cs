@@ -76,6 +76,13 @@ namespace Tests
             var again = new SqlWithCacheSettingsProvider(Repository("cara"));
             again.Load();
             Assert.Equal("7", again.Get<string>("volume"));
+
+            // A loaded cache that is changed and saved replaces the user's rows, not adds to them.
+            again.Set("volume", 9);
+            again.Save();
+            fresh.Load();
+            Assert.Equal(9, fresh.Get("volume", 0));
+            Assert.True(fresh.Get("muted", false));
             var other = new SqlWithCacheSettingsProvider(Repository("dan"));
             other.Load();
             Assert.Equal(-1, other.Get("volume", -1));

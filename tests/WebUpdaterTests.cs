@@ -2,7 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
+using System.Windows.Threading;
 using System.Xml.Linq;
 using WebUpdaterExtensions;
 using WpfWebUpdaterMVVM.Data;
@@ -147,6 +149,33 @@ namespace Tests
             Assert.Equal("Dark", properties["Theme"]);
             Assert.Equal("2.1.0.3", properties["CurrentVersion"]);
             Assert.Equal(new DateTime(2026, 2, 3).ToShortDateString(), properties["CutoffDate"]);
+
+            // A second folder, stored without a version, is listed beside the first.
+            core.RemoteUpdateFolders.Add(new SerializableSettings { UpdateFolderName = "tools" }.ToCoreSettings().RemoteUpdateFolders.Single());
+            properties = core.ToApplicationInsightsProperties();
+            Assert.Equal("2.1.0.3", properties["CurrentVersion"]);
+            Assert.Equal("tools", properties["Name2"]);
+            Assert.Equal("0.0", properties["CurrentVersion2"]);
+        }
+
+        public class Watched : ModelBase
+        {
+            public string Name { get { return Get<string>(); } set { Set(value); } }
+        }
+
+        [Fact]
+        public void ModelNotifiesOnTheThreadThatMadeIt()
+        {
+            Watched model = null;
+            UiThread.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() => model = new Watched()));
+            Assert.True(UiThread.WaitFor(() => model != null));
+            var threads = new List<int>();
+            model.PropertyChanged += (s, e) => { lock (threads) threads.Add(Thread.CurrentThread.ManagedThreadId); };
+
+            model.Name = "ada";
+            Assert.Equal("ada", model.Name);
+            Assert.True(UiThread.WaitFor(() => threads.Count == 1));
+            Assert.Equal(UiThread.Dispatcher.Thread.ManagedThreadId, threads[0]);
         }
 
         [Fact]
@@ -154,9 +183,11 @@ namespace Tests
         {
             Assert.Equal(@"C:\Tools\app.exe", MPath.FileStripArguments(@"C:\Tools\app.exe -silent"));
             Assert.Equal(@"C:\Program Files\app.exe", MPath.FileStripArguments(@"C:\Program Files\app.exe /s"));
+            Assert.Equal(@"""C:\Program Files\app.exe""", MPath.FileStripArguments(@"""C:\Program Files\app.exe"" /s"));
             Assert.Equal(new[] { "run", "two words", "x" }, MPath.SplitArguments(@"run ""two words""  x"));
-            Assert.Equal(@"a\\b\\c", MPath.PathCombine(@"a\\b", "c"));
+            Assert.Equal(@"a\b\c\d", MPath.PathCombine(@"a\b", "c/d"));
             Assert.Equal("/a/b", MPath.PathCombine("/a/", "/b", true));
+            Assert.Equal("/a/b/c", MPath.PathCombine(@"\a\", @"\b\c", true));
 
             var element = XElement.Parse("<e n=\"5\" d=\"2.5\" b=\"true\" t=\"--x--\"><i>7</i><f>nope</f></e>");
             Assert.Equal(5, element.Attribute("n").ValueInt());

@@ -84,7 +84,7 @@ namespace Tests
 
             var fromAssembly = new LocalRepository(typeof(XmlSettingsStoreTests).Assembly, "dev", Scope.User);
             Assert.EndsWith(@"Tests\Tests dev\Settings.xml", fromAssembly.FileName);
-            Assert.EndsWith(@"Tests\Other\Settings.xml", new LocalRepository(typeof(XmlSettingsStoreTests).Assembly, "Other", "dev").FileName);
+            Assert.EndsWith(@"Tests\Other dev\Settings.xml", new LocalRepository(typeof(XmlSettingsStoreTests).Assembly, "Other", "dev").FileName);
             Assert.EndsWith(@"Tests\Tests\Settings.xml", new LocalRepository().FileName);
 
             Assert.Throws<Exception>(() => new LocalRepository("Acme", "", "Settings.xml"));

@@ -1,5 +1,7 @@
 using System;
+using System.Globalization;
 using System.IO;
+using System.Threading;
 using Galvonia.Updater.Models;
 using WpfWebUpdaterMVVM.Model;
 using Xunit;
@@ -24,9 +26,16 @@ namespace Tests
             Assert.Equal(cutoff, read.CutoffDate);
             Assert.Equal(DateTimeKind.Utc, read.CutoffDate.Kind);
 
+            // Numbers keep the invariant form whatever the machine's culture.
+            var culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            try { settings.Set("Ratio", 1.5); }
+            finally { Thread.CurrentThread.CurrentCulture = culture; }
+
             var file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".xml");
             settings.Write(file);
             Assert.Contains("<IsTopMost>true</IsTopMost>", File.ReadAllText(file));
+            Assert.Contains("<Ratio>1.5</Ratio>", File.ReadAllText(file));
             File.Delete(file);
         }
     }

@@ -54,9 +54,9 @@ namespace Galvonia.UniversalSettings
             string productName;
             string companyName;
             ExtractInfoFromAssembly(i_Assembly, i_Identifier, out productName, out companyName);
-            // The product attribute is still read and checked, but the identifier is dropped and
-            // the product name passed in is used as is.
-            BuildSettingsFilename(i_Scope, companyName, i_ProductName, "Settings.xml");
+            // The product attribute is still read and checked, but the product name passed in is
+            // used instead, with the identifier appended the same way.
+            BuildSettingsFilename(i_Scope, companyName, string.IsNullOrEmpty(i_Identifier) ? i_ProductName : i_ProductName + " " + i_Identifier, "Settings.xml");
         }
 
         /// <summary>
@@ -89,6 +89,7 @@ namespace Galvonia.UniversalSettings
             if (string.IsNullOrEmpty(i_Filename))
                 throw new Exception("Filename cannot be null or empty");
 
+            Scope = i_Scope;
             FileName = i_Filename;
             // A rooted file name is used unchanged and Scope is ignored.
             if (!Path.IsPathRooted(FileName))

@@ -79,12 +79,20 @@ namespace Galvonia.UniversalSettings
                 t.Rows.Add(new object[]{item.Key,item.Value,_sqlRepository.UserToken});
             }
 
+            // Bulk copy only inserts rows, so this user's stored rows are removed first and the
+            // whole cache takes their place.
+            using (var connection = new SqlConnection(_sqlRepository.ConnectionString))
+            using (var cmdDelete = new SqlCommand("DELETE FROM Settings WHERE userIdentifier = @id", connection))
+            {
+                connection.Open();
+                cmdDelete.Parameters.AddWithValue("@id", (object)_sqlRepository.UserToken ?? DBNull.Value);
+                cmdDelete.ExecuteNonQuery();
+            }
+
             using (var sqb = new SqlBulkCopy(_sqlRepository.ConnectionString))
             {
                 sqb.BulkCopyTimeout = 600;
                 sqb.DestinationTableName="Settings";
-                // Bulk copy only inserts rows; it does not update or delete existing ones for this
-                // user.
                 sqb.WriteToServer(t);
             }
             // Cleared only after the write succeeds, so a failed Save leaves the cache marked

@@ -96,7 +96,8 @@ namespace GenericDeviceLibrary
                         bool bOK = __OutputToDevice(OutputList[0]);
                         // The item is removed whether or not the send worked, so a failed output
                         // is dropped, not retried.
-                        OutputList.RemoveAt(0);
+                        lock (OutputList)
+                            OutputList.RemoveAt(0);
                         if (bOK)
                         {
                             // Sleeps until the device reports it is free again, never less than
@@ -117,8 +118,14 @@ namespace GenericDeviceLibrary
 
                 Thread.Sleep(sleep);
             }
-            // Clean up when finished
-            QueueThread = null;
+            // Clean up when finished; an output queued while the loop was ending found this thread
+            // still set, so a new one is started for it.
+            lock (OutputList)
+            {
+                QueueThread = null;
+                if (OutputList.Count > 0)
+                    (QueueThread = new Thread(ProcessQueue)).Start();
+            }
         }
         #endregion
 
@@ -186,13 +193,16 @@ namespace GenericDeviceLibrary
         {
             // Queues the output for the background thread and returns at once; true only means it
             // was queued, not that it was sent.
-            OutputList.Add(output);
-            // Starts the worker only when none is running, so each device has at most one thread
-            // reading OutputList.
-            if (QueueThread == null)
+            lock (OutputList)
             {
-                QueueThread = new Thread(ProcessQueue);
-                QueueThread.Start();
+                OutputList.Add(output);
+                // Starts the worker only when none is running, so each device has at most one
+                // thread reading OutputList.
+                if (QueueThread == null)
+                {
+                    QueueThread = new Thread(ProcessQueue);
+                    QueueThread.Start();
+                }
             }
             return true;
         }
@@ -274,7 +284,7 @@ namespace GenericDeviceLibrary
         internal override bool OpenDevice()
         {
             // The connection is kept open between outputs; once _client is set, later calls reuse
-            // it instead of reconnecting.
+            // it instead of reconnecting, until a failed write drops it.
             bool ok = false;
             if (_client != null)
                 ok = true;
@@ -304,7 +314,11 @@ namespace GenericDeviceLibrary
                 _StreamWriter.WriteLine(outString);
                 ok = true;
             }
-            catch { }
+            catch
+            {
+                // The connection is lost; the next output opens a new one.
+                _client?.Close(); _client = null;
+            }
             return ok;
         }
         
@@ -496,6 +510,7 @@ namespace GenericDeviceLibrary
             }
 
             var val = svcKey.GetValue("InstallDataPath");
+            svcKey.Close();
             if (val != null)
                 baseDirRoot = val.ToString();
 

@@ -157,13 +157,14 @@ namespace WpfWebUpdaterMVVM.Data
 		public static void DownloadFile(CoreSettings i_CoreSettings, string i_RemoteFullFilename, string i_ILocalFullFilename)
 		{
 			// Create a new WebClient instance.
-			WebClient webClient = CreateWebClient(i_CoreSettings);
+			using (WebClient webClient = CreateWebClient(i_CoreSettings))
+			{
+				// dist/somefile.zip
+				var source = new Uri(i_CoreSettings.Server + "/" + i_RemoteFullFilename);
 
-			// dist/somefile.zip
-			var source = new Uri(i_CoreSettings.Server + "/" + i_RemoteFullFilename);
-
-			// Downloads the resource with the specified URI to a local file.
-			webClient.DownloadFile(source, i_ILocalFullFilename);
+				// Downloads the resource with the specified URI to a local file.
+				webClient.DownloadFile(source, i_ILocalFullFilename);
+			}
 		}
 
 		/// <summary>
@@ -179,8 +180,9 @@ namespace WpfWebUpdaterMVVM.Data
 			// Create a new WebClient instance.
 			WebClient webClient = CreateWebClient(i_CoreSettings);
 
-			// Hook up the Async event handler
+			// Hook up the Async event handler; the client is released once the download ends
 			webClient.DownloadFileCompleted += i_CompletedCallback;
+			webClient.DownloadFileCompleted += (i_Sender, i_E) => webClient.Dispose();
 
 			// dist/somefile.zip
 			var source = new Uri(i_CoreSettings.Server + "/" + i_RemoteFullFilename);
@@ -208,6 +210,9 @@ namespace WpfWebUpdaterMVVM.Data
 			// Hook up the Async event handler
 			webClient.DownloadFileCompleted += (i_Sender, i_E) =>
 				{
+					// the download has ended, so the client is released
+					webClient.Dispose();
+
 					// check if the task was cancelled
 					if (i_E.Cancelled)
 					{

@@ -78,10 +78,14 @@ namespace WpfWebUpdaterMVVM.Model
 					{"CultureLanguage", CultureLanguage},
 					{"Theme", Skin},
 				};
+			// The first folder keeps the plain keys; each later one gets its position as a suffix
+			// ("Name2", "CurrentVersion2"), so several folders do not clash.
+			var position = 0;
 			foreach (var remoteFolder in RemoteUpdateFolders)
 			{
-				ret.Add("Name",remoteFolder.Name);
-				ret.Add("CurrentVersion",remoteFolder.CurrentVersion.ToString());
+				var suffix = position++ == 0 ? string.Empty : position.ToString();
+				ret.Add("Name" + suffix,remoteFolder.Name);
+				ret.Add("CurrentVersion" + suffix,remoteFolder.CurrentVersion.ToString());
 			}
 			return ret;
 		}

@@ -1,6 +1,7 @@
 using System;
 using System.ComponentModel;
 using System.Linq.Expressions;
+using System.Runtime.CompilerServices;
 using System.Windows.Threading;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -13,6 +14,10 @@ namespace WpfWebUpdaterMVVM.Model
 	public class ModelBase : INotifyPropertyChanged
 	{
 		private ConcurrentDictionary<string, object> _container;
+
+		/// <summary> The dispatcher of the thread that made the model; notifications are raised there, whichever thread sets a value. </summary>
+		[NonSerialized]
+		private readonly Dispatcher _dispatcher = Dispatcher.CurrentDispatcher;
 
 		private ConcurrentDictionary<string, object> Container
 		{
@@ -39,7 +44,7 @@ namespace WpfWebUpdaterMVVM.Model
 		/// </summary>
 		/// <typeparam name="T"></typeparam>
 		/// <returns></returns>
-		protected T Get<T>(string i_paramName = null)
+		protected T Get<T>([CallerMemberName] string i_paramName = null)
 		{
 			if ((i_paramName != null) && (Container.ContainsKey(i_paramName)))
 			{
@@ -65,7 +70,7 @@ namespace WpfWebUpdaterMVVM.Model
 		/// <param name="i_value">The i_value.</param>
 		/// <param name="i_propName">Name of the i_prop.</param>
 		/// <returns></returns>
-		protected bool Set<T>(T i_value, string i_propName = null)
+		protected bool Set<T>(T i_value, [CallerMemberName] string i_propName = null)
 		{
 			return Set(i_propName, i_value);
 		}
@@ -145,7 +150,7 @@ namespace WpfWebUpdaterMVVM.Model
 		{
 			if (BlockNotifyOnChange == false)
 			{
-				Dispatcher.CurrentDispatcher.BeginInvoke(new Action(() => PropertyChanged(this, new PropertyChangedEventArgs(i_propertyName))), DispatcherPriority.Loaded);
+				_dispatcher.BeginInvoke(DispatcherPriority.Loaded, new Action(() => PropertyChanged(this, new PropertyChangedEventArgs(i_propertyName))));
 			}
 		}
 	}

@@ -111,7 +111,7 @@ namespace WpfWebUpdaterMVVM.Model
 							new UpdateObject
 								{
 									Name = UpdateFolderName, 
-									CurrentVersion = new Version(UpdateFolderCurrentVersion),
+									CurrentVersion = String.IsNullOrEmpty(UpdateFolderCurrentVersion) ? new Version() : new Version(UpdateFolderCurrentVersion),
 								}
 						}
 				};

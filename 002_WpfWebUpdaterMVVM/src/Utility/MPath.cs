@@ -55,7 +55,7 @@ namespace WpfWebUpdaterMVVM.Utility
 			{
 				l = PathUnixToPc(i_Path1);
 				r = PathUnixToPc(i_Path2);
-				delimiter = @"\\";
+				delimiter = @"\";
 			}
 			l = l.TrimEnd("/\\".ToCharArray());
 			r = r.TrimStart("/\\".ToCharArray());
@@ -69,7 +69,7 @@ namespace WpfWebUpdaterMVVM.Utility
 		/// <returns></returns>
 		public static string PathPcToUnix(string i_Path)
 		{
-			return i_Path.Replace(@"\\", "/");
+			return i_Path.Replace(@"\", "/");
 		}
 
 		/// <summary>
@@ -79,7 +79,7 @@ namespace WpfWebUpdaterMVVM.Utility
 		/// <returns></returns>
 		public static string PathUnixToPc(string i_Path)
 		{
-			return i_Path.Replace("/", @"\\");
+			return i_Path.Replace("/", @"\");
 		}
 
 
@@ -201,8 +201,8 @@ namespace WpfWebUpdaterMVVM.Utility
 
 			const string startOfString = @"^";
 
-			const string rightNoExtensionUnquoted = startOfString + @"((" + thirdPartyActorWithNameNoSpaces + @")|-(" + thirdPartyActorWithSpacesNoExtension + "))";
-			const string rightNoPrefixCaptureWithExtensionOrNot = startOfString + @"((" + thirdPartyActorWithNameNoSpacesAndExtensions + @")|-(" + thirdPartyActorWithSpacesAndExtension + "))";
+			const string rightNoExtensionUnquoted = startOfString + @"((" + thirdPartyActorWithNameNoSpaces + @")|-?(" + thirdPartyActorWithSpacesNoExtension + "))";
+			const string rightNoPrefixCaptureWithExtensionOrNot = startOfString + @"((" + thirdPartyActorWithNameNoSpacesAndExtensions + @")|-?(" + thirdPartyActorWithSpacesAndExtension + "))";
 			
 			const string rightWithPrefixButNoExtensionOrNot = startOfString + thirdPartyActorWithNameWithSpacesAndExtension;
 

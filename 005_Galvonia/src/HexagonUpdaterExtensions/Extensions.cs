@@ -75,9 +75,11 @@ namespace HexagonUpdaterExtensions
             XmlSerializer serializer = new XmlSerializer(typeof(T));
             // The file is overwritten on every call, so each launch carries only the current
             // settings.
-            StreamWriter streamWriter = new StreamWriter(settingsFile);
-            serializer.Serialize(streamWriter, i_Settings);
-            streamWriter.Close();
+            using (StreamWriter streamWriter = new StreamWriter(settingsFile))
+            {
+                serializer.Serialize(streamWriter, i_Settings);
+                streamWriter.Close();
+            }
 
             SpawnUpdater(settingsFile, i_UpdaterFullFilename);
         }

@@ -87,7 +87,8 @@ namespace  OblaDor.Base
 
 		/// <summary>
 		/// Simple dependencies are mapped once per type. Complex ones are bound again on every call
-		/// through a new DependencyObject whose change callbacks raise the dependents. Verification
+		/// through a new DependencyObject whose change callbacks raise the dependents of their
+		/// binding's source, so the registered properties do not hold the instance. Verification
 		/// runs last and throws ArgumentException for a missing property.
 		/// </summary>
 		public static DependencyObject MapDependencies<T>(T i_Instance) where T : class, ISupportDependsUpon
@@ -142,7 +143,7 @@ namespace  OblaDor.Base
 															typeof(object),
 															dependencyObject.GetType(),
 															new PropertyMetadata(
-																(i_D, i_E) => RaiseDependencyProperties(i_Instance, pair.Value)));
+																(i_D, i_E) => RaiseDependencyProperties((T)BindingOperations.GetBinding(i_D, i_E.Property).Source, pair.Value)));
 
 							var binding =
 								new Binding

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Xml;
 using System.Xml.Linq;
 using System.Xml.Serialization;
@@ -21,8 +22,9 @@ namespace Galvonia.Updater.Models
 
         public void Set<T>(string i_Key, T i_Value)
         {
-            // A null value throws here, before any element is added.
-            var value = i_Value.ToString();
+            // A null value throws here, before any element is added. Numbers are written in the
+            // invariant culture, the form XmlSerializer reads back.
+            var value = (i_Value as IFormattable)?.ToString(null, CultureInfo.InvariantCulture) ?? i_Value.ToString();
             var element = new XElement(i_Key, value);
             var type = typeof(T);
 
