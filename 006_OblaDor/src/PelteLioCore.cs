@@ -63,7 +63,7 @@ namespace OblaDor
             {
                 Logger.Trace("MvvmIocInitialize Scanning Directory: {0}", mSettings.DefaultViewModelPath);
 
-                var aTypes = new List<Type>();
+                var types = new List<Type>();
                 // A DLL that fails to load or reflect is logged and skipped; the remaining files
                 // are still scanned.
                 foreach (string dll in Directory.GetFiles(mSettings.DefaultViewModelPath, "*.dll"))
@@ -74,14 +74,14 @@ namespace OblaDor
                     {
                         Assembly assembly = Assembly.LoadFile(dll);
                         Logger.Trace("MvvmIocInitialize Scanning DLL: {0}", filename);
-                        aTypes.AddRange(assembly.GetTypes());
+                        types.AddRange(assembly.GetTypes());
                     }
                     catch (ReflectionTypeLoadException ex)
                     {
                         Logger.WarnException(string.Format("Skipped DLL: {0} ({1})", filename, ex.Message), ex);
-                        foreach (Exception l in ex.LoaderExceptions)
+                        foreach (Exception loaderException in ex.LoaderExceptions)
                         {
-                            Logger.WarnException("Inner exception:", l);
+                            Logger.WarnException("Inner exception:", loaderException);
                         }
                     }
                     catch (Exception ex)
@@ -92,7 +92,7 @@ namespace OblaDor
 
                 // All DLL types go in as one list, so an interface in one DLL can map to
                 // implementations in another.
-                RegisterPelteLioIocTypes(IoC.UnityContainer, aTypes);
+                RegisterPelteLioIocTypes(IoC.UnityContainer, types);
 
                 // Scan the EXE
                 string exe = Application.ResourceAssembly.Location;
@@ -134,23 +134,23 @@ namespace OblaDor
                         continue;
                     }
 
-                    var wmvvmioc = attributes[0] as PelteLioIoc;
-                    if (wmvvmioc == null)
+                    var iocAttribute = attributes[0] as PelteLioIoc;
+                    if (iocAttribute == null)
                     {
                         continue;
                     }
 
-                    if (wmvvmioc.Behavior == PelteLioIocBehavior.Ignored)
+                    if (iocAttribute.Behavior == PelteLioIocBehavior.Ignored)
                     {
                         continue;
                     }
 
-                    switch (wmvvmioc.Type)
+                    switch (iocAttribute.Type)
                     {
                         case PelteLioIocType.Class:
                             try
                             {
-                                i_UnityContainer.RegisterType(type, wmvvmioc.GetLifetimeManager());
+                                i_UnityContainer.RegisterType(type, iocAttribute.GetLifetimeManager());
                                 Logger.Trace("Registered MvvmIocClass: {0}", type.Name);
                             }
                             catch (Exception ex)
@@ -168,7 +168,7 @@ namespace OblaDor
                                 try
                                 {
                                     i_UnityContainer.RegisterType(
-                                        type, mappedType, wmvvmioc.GetLifetimeManager());
+                                        type, mappedType, iocAttribute.GetLifetimeManager());
                                     Logger.Trace("Registered MvvmIocInterface: {0} => {1}", type.Name, mappedType.Name);
                                 }
                                 catch (Exception ex)
@@ -185,9 +185,9 @@ namespace OblaDor
                 catch (ReflectionTypeLoadException ex)
                 {
                     Logger.Warn(string.Format("Unable to register type '{0}'", type.Name));
-                    foreach (Exception l in ex.LoaderExceptions)
+                    foreach (Exception loaderException in ex.LoaderExceptions)
                     {
-                        Logger.WarnException("Inner exception:", l);
+                        Logger.WarnException("Inner exception:", loaderException);
                     }
                 }
                 catch (Exception ex)
@@ -229,15 +229,15 @@ namespace OblaDor
                         return;
                     }
 
-                    var wmvvmioc = attributes[0] as PelteLioIoc;
-                    if (wmvvmioc == null)
+                    var iocAttribute = attributes[0] as PelteLioIoc;
+                    if (iocAttribute == null)
                     {
                         return;
                     }
 
                     // Types marked AutoRegisterProtected keep their instance unless the caller
                     // asks to clear them too.
-                    if (!i_ClearProtected && wmvvmioc.Behavior == PelteLioIocBehavior.AutoRegisterProtected)
+                    if (!i_ClearProtected && iocAttribute.Behavior == PelteLioIocBehavior.AutoRegisterProtected)
                     {
                         return;
                     }

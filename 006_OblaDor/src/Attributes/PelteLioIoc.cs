@@ -53,4 +53,4 @@ namespace OblaDor.Attributes
             return lifetimeManager;
         }
     }
-} // OblaDor
+}

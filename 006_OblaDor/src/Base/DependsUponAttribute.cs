@@ -168,7 +168,7 @@ namespace  OblaDor.Base
 						}
 					}));
 
-				VerifyDependancies(type);
+				VerifyDependencies(type);
 
                 return dependencyObject;
 				}
@@ -234,7 +234,7 @@ namespace  OblaDor.Base
 				(from key in map.Keys
 				 from value in map[key]
 				 where value != null
-				 select new {key, value}).Select(a => new { Key = a.key, Value = a.value});
+				 select new { Key = key, Value = value });
 
 			IEnumerable<string> distinct = flattened.Select(x => x.Value).Distinct();
 
@@ -245,7 +245,7 @@ namespace  OblaDor.Base
 		    }
 
 		/// <exception cref="ArgumentException">A property named in a DependsUpon attribute does not exist</exception>
-        private static void VerifyDependancies(Type type)
+        private static void VerifyDependencies(Type type)
             {
 		    var methods = type.
                 GetMethods(BindingFlags.FlattenHierarchy | BindingFlags.Instance | BindingFlags.Public).
@@ -261,10 +261,10 @@ namespace  OblaDor.Base
                     Where(i_attribute => i_attribute.VerifyStaticExistence).
                     Select(i_attribute => i_attribute.DependencyName);
 
-		    names.Each(name => VerifyDependancy(type, name));
+		    names.Each(name => VerifyDependency(type, name));
 		    }
 
-		private static void VerifyDependancy(Type type, string i_propertyName)
+		private static void VerifyDependency(Type type, string i_propertyName)
             {
             // Only an indexer suffix is stripped, so "Items[1]" checks "Items", while a dotted
             // path is looked up whole.

@@ -19,7 +19,7 @@ namespace OblaDor.Base
         /// <summary>
         ///     Because we need a static dependency property we have to define a complete new dependency property in our View.
         /// </summary>
-        public static readonly DependencyProperty SmallProperty =
+        public static readonly DependencyProperty StateProperty =
             DependencyProperty.Register("State", typeof (States), typeof (MvvmWindowViewBase),
                 new PropertyMetadata(States.Unloaded));
 
@@ -35,8 +35,8 @@ namespace OblaDor.Base
         {
             // State lives in a dependency property, so bindings and styles can set it, and each
             // change passes through OnPropertyChanged below.
-            get { return (States)GetValue(SmallProperty); }
-            set { SetValue(SmallProperty, value); }
+            get { return (States)GetValue(StateProperty); }
+            set { SetValue(StateProperty, value); }
         }
 
         #endregion

@@ -153,7 +153,7 @@ namespace OblaDor.Base
         /// <summary>
         /// The empty handler means raising the event never meets a null delegate.
         /// </summary>
-        public event PropertyChangedEventHandler PropertyChanged = (param0, param1) => { };
+        public event PropertyChangedEventHandler PropertyChanged = (i_Sender, i_E) => { };
 
         public void RaisePropertyChanged(string i_propertyName)
         {

@@ -40,7 +40,7 @@ namespace OblaDor.Commands
 
 		#region ICommand Implementation
 
-		public event EventHandler CanExecuteChanged = (param0, param1) => { };
+		public event EventHandler CanExecuteChanged = (i_Sender, i_E) => { };
 
 		public void RaiseCanExecuteChanged()
 		{

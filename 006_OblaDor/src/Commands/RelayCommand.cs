@@ -42,7 +42,7 @@ namespace OblaDor.Commands
 		/// <summary>
 		/// WPF only re-queries CanExecute when RaiseCanExecuteChanged is called.
 		/// </summary>
-		public event EventHandler CanExecuteChanged = (param0, param1) => { };
+		public event EventHandler CanExecuteChanged = (i_Sender, i_E) => { };
 
 		public void RaiseCanExecuteChanged()
 		{

@@ -157,8 +157,7 @@ namespace OblaDor.Helpers
 				parent = GetParent(parent);
 			} while ((parent != null) && !(parent is T));
 
-			var retVal = parent as T;
-			return retVal;
+			return parent as T;
 		}
 
 		public static T FindLogicalAncestor<T>(DependencyObject i_DependencyObject) where T : class
@@ -170,8 +169,7 @@ namespace OblaDor.Helpers
 				parent = LogicalTreeHelper.GetParent(parent);
 			} while ((parent != null) && !(parent is T));
 
-			var retVal = parent as T;
-			return retVal;
+			return parent as T;
 		}
 
 		/// <summary>

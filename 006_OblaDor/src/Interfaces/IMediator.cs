@@ -48,7 +48,7 @@ namespace OblaDor.Interfaces
         void CreateChildRelationship<TParent, TChild>(TParent i_parentObject, TChild i_vm)
             where TParent : class where TChild : class;
 
-        void DestroyChildRelationship<TParent, TChild>(TParent i_parent, TChild i_xhild)
+        void DestroyChildRelationship<TParent, TChild>(TParent i_parent, TChild i_child)
             where TParent : class where TChild : class;
 
         void UnRegister(Action<object> i_callback);

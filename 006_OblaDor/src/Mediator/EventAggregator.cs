@@ -16,9 +16,7 @@ namespace OblaDor.Mediator
 
 		public TEventType GetEvent < TEventType > ( ) where TEventType : EventBase, new ( )
 		{
-			var eventInstance = _aggregator.GetEvent < TEventType > ( );
-
-			return eventInstance;
+			return _aggregator.GetEvent < TEventType > ( );
 		}
 	}
 }

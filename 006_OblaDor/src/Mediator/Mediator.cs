@@ -153,7 +153,7 @@ namespace OblaDor.Mediator
             }
         }
 
-        public void DestroyChildRelationship<TParent, TChild>(TParent i_parent, TChild i_xhild)
+        public void DestroyChildRelationship<TParent, TChild>(TParent i_parent, TChild i_child)
             where TParent : class where TChild : class
         {
             lock (_locker)
@@ -161,7 +161,7 @@ namespace OblaDor.Mediator
                 List<object> children;
                 if (_children.TryGetValue(i_parent, out children))
                 {
-                    children.Remove(i_xhild);
+                    children.Remove(i_child);
                 }
             }
         }

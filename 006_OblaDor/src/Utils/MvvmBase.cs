@@ -42,7 +42,7 @@ namespace OblaDor.Utils
         /// </summary>
         public static void ResolvePropertyChanged(DependencyPropertyChangedEventArgs i_E, MvvmWindowViewBase i_View)
         {
-            if (i_E.Property != MvvmWindowViewBase.SmallProperty)
+            if (i_E.Property != MvvmWindowViewBase.StateProperty)
             {
                 return;
             }

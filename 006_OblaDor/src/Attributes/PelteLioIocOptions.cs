@@ -1,7 +1,5 @@
 namespace OblaDor.Attributes
 {
-    using Unity;
-
     /// <summary>
     /// Ignored types are never registered. Protected types keep their instance when singletons are
     /// reset.
