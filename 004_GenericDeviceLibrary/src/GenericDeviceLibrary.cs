@@ -7,6 +7,7 @@ using System.Net.Sockets;
 using WAIASApplicationLibrary;
 using System.Reflection;
 using System.Threading;
+using NAudio.Wave;
 
 
 namespace GenericDeviceLibrary
@@ -81,7 +82,7 @@ namespace GenericDeviceLibrary
         internal void ProcessQueue()
         {
             TimeSpan sleep = new TimeSpan(0, 0, 0, 0, MIN_SLEEP_IN_THREAD);
-            DateTime lastTouched = new DateTime(DateTime.Now.Ticks);
+            DateTime lastTouched = DateTime.Now;
             // Runs while items are queued, or until MAX_LIFE_OF_THREAD (5) seconds pass after
             // lastTouched with nothing left to send; the thread then ends and the next enqueue
             // starts a new one.
@@ -93,7 +94,7 @@ namespace GenericDeviceLibrary
                     // the last sleep value is used again.
                     if (GetOutputStartTime() <= DateTime.Now)
                     {
-                        bool bOK = __OutputToDevice(OutputList[0]);
+                        bool bOK = WriteOutputToDevice(OutputList[0]);
                         // The item is removed whether or not the send worked, so a failed output
                         // is dropped, not retried.
                         lock (OutputList)
@@ -153,7 +154,7 @@ namespace GenericDeviceLibrary
         /// <returns></returns>
         /// 
         #endregion 
-        private bool __OutputToDevice(GenericOutput output)
+        private bool WriteOutputToDevice(GenericOutput output)
         {
             bool OK = false;
             bool bNeedClosing = false;
@@ -432,7 +433,7 @@ namespace GenericDeviceLibrary
     public class GenericDeviceSound : GenericDevice, IGenericDeviceSound
     {
         #region Private variables
-        private global::NAudio.Wave.DirectSoundOut _myDirectSoundOut = null;
+        private DirectSoundOut _myDirectSoundOut = null;
         private const int DEFAULT_LATENCY = 400;
         private static List<KeyValuePair<Guid, string>> availableSoundDevices;
         private DateTime NextAvailableTime = DateTime.Now;
@@ -457,7 +458,7 @@ namespace GenericDeviceLibrary
                 if (availableSoundDevices == null)
                 {
                     availableSoundDevices = new List<KeyValuePair<Guid, string>>();
-                    foreach (var item in global::NAudio.Wave.DirectSoundOut.Devices)
+                    foreach (var item in DirectSoundOut.Devices)
                     {
                         availableSoundDevices.Add(new KeyValuePair<Guid, string>(item.Guid, item.Description));
                     }
@@ -487,7 +488,7 @@ namespace GenericDeviceLibrary
             SelectedSoundDevice = guid;
         }
 
-        #region Try to get installation directory from HLM registry
+        #region Try to get installation directory from HKLM registry
         /// <summary>
         /// Reads InstallDataPath from the service's registry key under HKLM, keyed by this
         /// assembly's major.minor version. If the key or the value is missing, the fixed
@@ -521,9 +522,9 @@ namespace GenericDeviceLibrary
         internal override bool OpenDevice()
         {
             if (_myDirectSoundOut == null)
-                _myDirectSoundOut = new global::NAudio.Wave.DirectSoundOut(SelectedSoundDevice, DEFAULT_LATENCY);
+                _myDirectSoundOut = new DirectSoundOut(SelectedSoundDevice, DEFAULT_LATENCY);
             // Stops any sound still playing so the next Init can take the output.
-            if (_myDirectSoundOut.PlaybackState == global::NAudio.Wave.PlaybackState.Playing || _myDirectSoundOut.PlaybackState == global::NAudio.Wave.PlaybackState.Paused)
+            if (_myDirectSoundOut.PlaybackState == PlaybackState.Playing || _myDirectSoundOut.PlaybackState == PlaybackState.Paused)
                 _myDirectSoundOut.Stop();
             return true;
         }
@@ -540,22 +541,22 @@ namespace GenericDeviceLibrary
                     string newPath = Path.Combine(_notificationServiceBaseDirectory + @"\Sound\", fileName);
                     if (File.Exists(newPath))
                     {
-                        global::NAudio.Wave.WaveStream reader;
+                        WaveStream reader;
                         // Any extension other than .wav (in any case) is read as MP3.
                         if (!newPath.ToUpper().EndsWith(".WAV"))
-                            reader = new global::NAudio.Wave.Mp3FileReader(newPath);
+                            reader = new Mp3FileReader(newPath);
                         else
-                            reader = new global::NAudio.Wave.WaveFileReader(newPath);
+                            reader = new WaveFileReader(newPath);
                         // Formats other than PCM or IEEE float are converted to PCM; otherwise
                         // WaveChannel32 is used, and PadWithZeroes false lets the stream end when
                         // the file does.
-                        if (reader.WaveFormat.Encoding != global::NAudio.Wave.WaveFormatEncoding.Pcm && reader.WaveFormat.Encoding != global::NAudio.Wave.WaveFormatEncoding.IeeeFloat)
+                        if (reader.WaveFormat.Encoding != WaveFormatEncoding.Pcm && reader.WaveFormat.Encoding != WaveFormatEncoding.IeeeFloat)
                         {
-                            reader = global::NAudio.Wave.WaveFormatConversionStream.CreatePcmStream(reader);
+                            reader = WaveFormatConversionStream.CreatePcmStream(reader);
                         }
                         else
                         {
-                            reader = new global::NAudio.Wave.WaveChannel32(reader) { PadWithZeroes = false };
+                            reader = new WaveChannel32(reader) { PadWithZeroes = false };
                         }
                         _myDirectSoundOut.Init(reader);
                         _myDirectSoundOut.Play();
@@ -565,7 +566,7 @@ namespace GenericDeviceLibrary
                     }
                 }
             }
-            // ok is never set, so this always returns false; __OutputToDevice ignores the result.
+            // ok is never set, so this always returns false; WriteOutputToDevice ignores the result.
             return ok;
         }
 
@@ -573,7 +574,7 @@ namespace GenericDeviceLibrary
         {
             bool ok = false;
             // Reports true only when nothing is playing; playback is not stopped here.
-            if (_myDirectSoundOut == null || _myDirectSoundOut.PlaybackState == global::NAudio.Wave.PlaybackState.Stopped)
+            if (_myDirectSoundOut == null || _myDirectSoundOut.PlaybackState == PlaybackState.Stopped)
             {
                 ok = true;
             }
@@ -680,17 +681,17 @@ namespace GenericDeviceLibrary
         public bool Save(string fileName)
         {
             // True only when the save did not throw.
-            bool cnt = false;
+            bool ok = false;
             if (fileName.Length > 0)
             {
                 try
                 {
                     WAIASXMLHelper.Save(DeviceList, fileName);
-                    cnt = true;
+                    ok = true;
                 }
                 catch { }
             }
-            return cnt;
+            return ok;
         }
 
         /// <summary>
@@ -806,7 +807,7 @@ namespace GenericDeviceLibrary
 
     #endregion
 
-    #region IGeneircOutput
+    #region IGenericOutput
 
 
     public interface IGenericOutput
