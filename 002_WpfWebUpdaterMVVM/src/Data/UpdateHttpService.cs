@@ -56,7 +56,7 @@ namespace WpfWebUpdaterMVVM.Data
 		/// <returns></returns>
 		public static long GetFileSize(CoreSettings i_CoreSettings, string i_RemoteFilename)
 		{
-			var size = (long)-1;
+			long size = -1;
 
 			// GET /file.zip HTTP/1.1
 			// Authorization: Basic base64 user+password
@@ -141,11 +141,10 @@ namespace WpfWebUpdaterMVVM.Data
 		/// <returns></returns>
 		public static WebClient CreateWebClient(CoreSettings i_CoreSettings)
 		{
-			var ret = new WebClient
+			return new WebClient
 				{
 					Credentials = new NetworkCredential(i_CoreSettings.Username, i_CoreSettings.Password),
 				};
-			return ret;
 		}
 
 		/// <summary>
@@ -153,8 +152,8 @@ namespace WpfWebUpdaterMVVM.Data
 		/// </summary>
 		/// <param name="i_CoreSettings">The i_ core settings.</param>
 		/// <param name="i_RemoteFullFilename">Full name of the i_ remote file.</param>
-		/// <param name="i_ILocalFullFilename">The i_ local filename.</param>
-		public static void DownloadFile(CoreSettings i_CoreSettings, string i_RemoteFullFilename, string i_ILocalFullFilename)
+		/// <param name="i_LocalFullFilename">The i_ local filename.</param>
+		public static void DownloadFile(CoreSettings i_CoreSettings, string i_RemoteFullFilename, string i_LocalFullFilename)
 		{
 			// Create a new WebClient instance.
 			using (WebClient webClient = CreateWebClient(i_CoreSettings))
@@ -163,7 +162,7 @@ namespace WpfWebUpdaterMVVM.Data
 				var source = new Uri(i_CoreSettings.Server + "/" + i_RemoteFullFilename);
 
 				// Downloads the resource with the specified URI to a local file.
-				webClient.DownloadFile(source, i_ILocalFullFilename);
+				webClient.DownloadFile(source, i_LocalFullFilename);
 			}
 		}
 
@@ -172,10 +171,10 @@ namespace WpfWebUpdaterMVVM.Data
 		/// </summary>
 		/// <param name="i_CoreSettings">The i_ core settings.</param>
 		/// <param name="i_RemoteFullFilename">Full name of the i_ remote file.</param>
-		/// <param name="i_ILocalFullFilename">The i_ local filename.</param>
+		/// <param name="i_LocalFullFilename">The i_ local filename.</param>
 		/// <param name="i_UserData">The i_ user data.</param>
 		/// <param name="i_CompletedCallback">The i_ completed callback.</param>
-		public static void DownloadFileAsync(CoreSettings i_CoreSettings, string i_RemoteFullFilename, string i_ILocalFullFilename, object i_UserData, AsyncCompletedEventHandler i_CompletedCallback)
+		public static void DownloadFileAsync(CoreSettings i_CoreSettings, string i_RemoteFullFilename, string i_LocalFullFilename, object i_UserData, AsyncCompletedEventHandler i_CompletedCallback)
 		{
 			// Create a new WebClient instance.
 			WebClient webClient = CreateWebClient(i_CoreSettings);
@@ -188,7 +187,7 @@ namespace WpfWebUpdaterMVVM.Data
 			var source = new Uri(i_CoreSettings.Server + "/" + i_RemoteFullFilename);
 
 			// Downloads the resource with the specified URI to a local file.
-			webClient.DownloadFileAsync(source, i_ILocalFullFilename, i_UserData);
+			webClient.DownloadFileAsync(source, i_LocalFullFilename, i_UserData);
 		}
 
 
@@ -197,10 +196,10 @@ namespace WpfWebUpdaterMVVM.Data
 		/// </summary>
 		/// <param name="i_CoreSettings">The i_ core settings.</param>
 		/// <param name="i_RemoteFullFilename">Full name of the i_ remote file.</param>
-		/// <param name="i_ILocalFullFilename">The i_ local filename.</param>
+		/// <param name="i_LocalFullFilename">The i_ local filename.</param>
 		/// <param name="i_UserData">The i_ user data.</param>
 		/// <returns></returns>
-		public static Task<object> DownloadFileAsync(CoreSettings i_CoreSettings, string i_RemoteFullFilename, string i_ILocalFullFilename, object i_UserData)
+		public static Task<object> DownloadFileAsync(CoreSettings i_CoreSettings, string i_RemoteFullFilename, string i_LocalFullFilename, object i_UserData)
 		{
 			// Create a new WebClient instance.
 			WebClient webClient = CreateWebClient(i_CoreSettings);
@@ -235,7 +234,7 @@ namespace WpfWebUpdaterMVVM.Data
 			var source = new Uri(i_CoreSettings.Server + "/" + i_RemoteFullFilename);
 
 			// Downloads the resource with the specified URI to a local file.
-			webClient.DownloadFileAsync(source, i_ILocalFullFilename, i_UserData);
+			webClient.DownloadFileAsync(source, i_LocalFullFilename, i_UserData);
 			return tcs.Task;
 		}
 	}

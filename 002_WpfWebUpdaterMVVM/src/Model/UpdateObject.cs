@@ -49,14 +49,13 @@ namespace WpfWebUpdaterMVVM.Model
 		{
 			get
 			{
-				var principle = WindowsIdentity.GetCurrent();
-				if (principle == null)
+				var identity = WindowsIdentity.GetCurrent();
+				if (identity == null)
 				{
 					return false;
 				}
-				var principal = new WindowsPrincipal(principle);
-				var bAdmin = principal.IsInRole(WindowsBuiltInRole.Administrator);
-				return bAdmin ;
+				var principal = new WindowsPrincipal(identity);
+				return principal.IsInRole(WindowsBuiltInRole.Administrator);
 			}
 		}
 
@@ -65,8 +64,7 @@ namespace WpfWebUpdaterMVVM.Model
 			get
 			{
 				var wpfAppSpool = string.Format(@"{0}\Fabrikam", IsAnAdministrator ? Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) : Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData));
-				var path = Utility.MPath.PathCombine(wpfAppSpool, "Updates");
-				return path;
+				return Utility.MPath.PathCombine(wpfAppSpool, "Updates");
 			}
 		}
 

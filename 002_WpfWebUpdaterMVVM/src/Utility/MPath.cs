@@ -191,20 +191,20 @@ namespace WpfWebUpdaterMVVM.Utility
 		/// <returns>The filepath without arguments</returns>
 		public static string FileStripArguments(string i_Filename)
 		{
-			const string thirdPartyActorWithNameNoSpaces = @"([a-zA-Z]:\\)?" + @"([^ <>|""])+";
-			const string thirdPartyActorWithNameNoSpacesAndExtensions = thirdPartyActorWithNameNoSpaces + @"\.\w\w\w";
-			const string thirdPartyActorWithNameWithSpacesNoExtension = @"([a-zA-Z]:\\)?" + @"([^<>|""])+";
-			const string thirdPartyActorWithNameWithSpacesAndExtension = thirdPartyActorWithNameWithSpacesNoExtension + @"\.\w\w\w";
+			const string pathNoSpaces = @"([a-zA-Z]:\\)?" + @"([^ <>|""])+";
+			const string pathNoSpacesWithExtension = pathNoSpaces + @"\.\w\w\w";
+			const string pathWithSpacesNoExtension = @"([a-zA-Z]:\\)?" + @"([^<>|""])+";
+			const string pathWithSpacesAndExtension = pathWithSpacesNoExtension + @"\.\w\w\w";
 
-			const string thirdPartyActorWithSpacesNoExtension = @"""" + thirdPartyActorWithNameWithSpacesNoExtension + @"""";
-			const string thirdPartyActorWithSpacesAndExtension = @"""" + thirdPartyActorWithNameWithSpacesAndExtension + @"""";
+			const string quotedPathNoExtension = @"""" + pathWithSpacesNoExtension + @"""";
+			const string quotedPathWithExtension = @"""" + pathWithSpacesAndExtension + @"""";
 
 			const string startOfString = @"^";
 
-			const string rightNoExtensionUnquoted = startOfString + @"((" + thirdPartyActorWithNameNoSpaces + @")|-?(" + thirdPartyActorWithSpacesNoExtension + "))";
-			const string rightNoPrefixCaptureWithExtensionOrNot = startOfString + @"((" + thirdPartyActorWithNameNoSpacesAndExtensions + @")|-?(" + thirdPartyActorWithSpacesAndExtension + "))";
+			const string leadingPathNoExtension = startOfString + @"((" + pathNoSpaces + @")|-?(" + quotedPathNoExtension + "))";
+			const string leadingPathWithExtension = startOfString + @"((" + pathNoSpacesWithExtension + @")|-?(" + quotedPathWithExtension + "))";
 			
-			const string rightWithPrefixButNoExtensionOrNot = startOfString + thirdPartyActorWithNameWithSpacesAndExtension;
+			const string leadingPathWithSpacesAndExtension = startOfString + pathWithSpacesAndExtension;
 
 
 			const string ws = @"\s";
@@ -212,12 +212,12 @@ namespace WpfWebUpdaterMVVM.Utility
 
 			var expressions = new List<string>
 				{
-					rightNoPrefixCaptureWithExtensionOrNot + ws,
-					rightNoPrefixCaptureWithExtensionOrNot + endOfString,
-					rightWithPrefixButNoExtensionOrNot + ws,
-					rightWithPrefixButNoExtensionOrNot + endOfString,
-					rightNoExtensionUnquoted + ws,
-					rightNoExtensionUnquoted + endOfString,
+					leadingPathWithExtension + ws,
+					leadingPathWithExtension + endOfString,
+					leadingPathWithSpacesAndExtension + ws,
+					leadingPathWithSpacesAndExtension + endOfString,
+					leadingPathNoExtension + ws,
+					leadingPathNoExtension + endOfString,
 				};
 
 			foreach (var item in expressions)
@@ -225,8 +225,7 @@ namespace WpfWebUpdaterMVVM.Utility
 				var m = Regex.Match(i_Filename, item, RegexOptions.IgnoreCase);
 				if (m.Success)
 				{
-					var x = m.Value.Trim();
-					return x;
+					return m.Value.Trim();
 				}
 
 			}

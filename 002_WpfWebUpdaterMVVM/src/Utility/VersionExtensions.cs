@@ -12,8 +12,7 @@ namespace WpfWebUpdaterMVVM.Utility
 		/// <returns></returns>
 		public static Version ToVersion(this string i_Left)
 		{
-			var ret = new Version(i_Left);
-			return ret;
+			return new Version(i_Left);
 		}
 
 	}

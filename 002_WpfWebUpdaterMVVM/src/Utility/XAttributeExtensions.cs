@@ -21,7 +21,7 @@ namespace WpfWebUpdaterMVVM.Utility
             XmlSerializer serializer = new XmlSerializer( typeof( T ) );
             // Whitespace-only input returns null before the serializer runs; malformed XML still
             // throws from Deserialize.
-            var instance = serializer.Deserialize(new MemoryStream(ASCIIEncoding.UTF8.GetBytes(i_Str))) as T;
+            var instance = serializer.Deserialize(new MemoryStream(Encoding.UTF8.GetBytes(i_Str))) as T;
             return instance;
         }
 
