@@ -78,7 +78,6 @@ namespace HexagonUpdaterExtensions
             using (StreamWriter streamWriter = new StreamWriter(settingsFile))
             {
                 serializer.Serialize(streamWriter, i_Settings);
-                streamWriter.Close();
             }
 
             SpawnUpdater(settingsFile, i_UpdaterFullFilename);
