@@ -8,7 +8,9 @@ namespace Tests
 {
     /// <summary>
     /// Serves files held in memory over HTTP on 127.0.0.1:80 behind basic credentials, as the
-    /// update server does.
+    /// update server does. The credentials are checked here, so every answer, a 401 included, takes
+    /// the same path; with Mono's listener checking them itself a request now and then went
+    /// unanswered.
     /// </summary>
     public sealed class UpdateServer : IDisposable
     {
@@ -16,11 +18,11 @@ namespace Tests
         public const string Password = "secret";
         public readonly ConcurrentDictionary<string, string> Files = new ConcurrentDictionary<string, string>();
         private readonly HttpListener _listener = new HttpListener();
+        private static readonly string Authorization = "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes(Username + ":" + Password));
 
         public UpdateServer()
         {
             _listener.Prefixes.Add("http://127.0.0.1:80/");
-            _listener.AuthenticationSchemes = AuthenticationSchemes.Basic;
             _listener.Start();
             new Thread(Serve) { IsBackground = true }.Start();
         }
@@ -34,11 +36,13 @@ namespace Tests
                 catch { return; }
                 try
                 {
-                    var identity = context.User?.Identity as HttpListenerBasicIdentity;
                     string body;
                     context.Response.KeepAlive = false;
-                    if (identity == null || identity.Name != Username || identity.Password != Password)
+                    if (context.Request.Headers["Authorization"] != Authorization)
+                    {
                         context.Response.StatusCode = 401;
+                        context.Response.AddHeader("WWW-Authenticate", "Basic realm=\"updates\"");
+                    }
                     else if (Files.TryGetValue(context.Request.Url.AbsolutePath, out body))
                     {
                         var bytes = Encoding.UTF8.GetBytes(body);
