@@ -82,18 +82,20 @@ namespace Galvonia.UniversalSettings
             // Bulk copy only inserts rows, so this user's stored rows are removed first and the
             // whole cache takes their place.
             using (var connection = new SqlConnection(_sqlRepository.ConnectionString))
-            using (var cmdDelete = new SqlCommand("DELETE FROM Settings WHERE userIdentifier = @id", connection))
             {
                 connection.Open();
-                cmdDelete.Parameters.AddWithValue("@id", (object)_sqlRepository.UserToken ?? DBNull.Value);
-                cmdDelete.ExecuteNonQuery();
-            }
+                using (var cmdDelete = new SqlCommand("DELETE FROM Settings WHERE userIdentifier = @id", connection))
+                {
+                    cmdDelete.Parameters.AddWithValue("@id", (object)_sqlRepository.UserToken ?? DBNull.Value);
+                    cmdDelete.ExecuteNonQuery();
+                }
 
-            using (var sqb = new SqlBulkCopy(_sqlRepository.ConnectionString))
-            {
-                sqb.BulkCopyTimeout = 600;
-                sqb.DestinationTableName="Settings";
-                sqb.WriteToServer(t);
+                using (var sqb = new SqlBulkCopy(connection))
+                {
+                    sqb.BulkCopyTimeout = 600;
+                    sqb.DestinationTableName="Settings";
+                    sqb.WriteToServer(t);
+                }
             }
             // Cleared only after the write succeeds, so a failed Save leaves the cache marked
             // dirty.
